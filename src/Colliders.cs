@@ -1,0 +1,59 @@
+using Godot;
+
+public partial class Colliders : Area3D
+{
+	[Export]
+	private float selfHealth;
+	[Export]
+	private bool armored = false;
+	private EnemieBase Parent;
+	public override void _Ready()
+	{
+		Parent = GetParent<EnemieBase>();
+	}
+	public void GetDmg(float dmg, int dmgType)
+	{
+		// Type 1 doubles and type 2 halves the damage before the armour is considered.
+		if (dmgType == 1)
+			dmg *= 2;
+		else if (dmgType == 2)
+			dmg /= 2;
+		// Armour lets type 0 through and blocks type 1. Only halved type 2 wears the armour down.
+		if (armored)
+		{
+			if (dmgType == 0)
+			{
+				TransferDmg(dmg);
+				GD.Print("Armor pierced");
+			}
+			else if (dmgType == 2)
+			{
+				selfHealth -= dmg;
+				GD.Print("ArmorHealth: " + selfHealth);
+				if (selfHealth <= 0)
+				{
+					armored = false;
+					GD.Print("Armor destroyed");
+				}
+			}
+			else
+				GD.Print("No damage, armor");
+		}
+		else
+		{
+			TransferDmg(dmg);
+		}
+		GD.Print("Actual dmg: " + dmg);
+	}
+	public void TransferDmg(float dmg)
+	{
+		if (!Parent.invincible)
+			Parent.health -= dmg;
+		GD.Print("EnemieHealth: " + Parent.health);
+		if (Parent.health <= 0)
+		{
+			// The enemy is freed whenever health is at zero or below, even when it is invincible.
+			Parent.QueueFree();
+		}
+	}
+}
