@@ -33,11 +33,11 @@ public partial class BoomBot : CharacterBody3D
 	///<param name="delta">The amout of time from the last to the current frame</para>
 	public void RotateToPlayer(float delta){
 		Vector3 dirToPlayer = (player.GlobalPosition - GlobalPosition);
-		dirToPlayer.Y = GlobalPosition.Y;
+		dirToPlayer.Y = 0;
 
 		dirToPlayer = dirToPlayer.Normalized();
 
-		Transform3D targetXform = Transform.LookingAt(dirToPlayer, UpDirection);
+		Transform3D targetXform = Transform.LookingAt(Position + dirToPlayer, UpDirection);
 		// Weight is rotationSpeed times delta, e.g. 10 * 0.016 = 0.16 of the remaining turn each
 		// frame; long frames can exceed 1.
 		Transform = Transform.InterpolateWith(targetXform, rotationSpeed * delta);

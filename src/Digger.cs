@@ -23,6 +23,7 @@ public partial class Digger : CharacterBody3D
 
 	public override void _PhysicsProcess(double delta)
 	{
+		StateMashine();
 		// Add the gravity.
 		if (state == States.UnderGround){
 

@@ -55,7 +55,7 @@ public partial class EnemieWalker : EnemieBase
          temp.Y = Velocity.Y;
          vel = temp;
       }
-      if (IsOnFloor())
+      if (!IsOnFloor())
       {
          vel += Grav(vel, Godot.Vector3.Down, delta);
       }

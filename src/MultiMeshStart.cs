@@ -8,8 +8,7 @@ public partial class MultiMeshStart : MultiMeshInstance3D
 			new Transform3D(Basis.Identity, Vector3.Zero));
 		Multimesh.SetInstanceTransform(1,
 			new Transform3D(Basis.Identity, new Vector3(0, 0, 100)));
-		 // Index 1 is set again here, so the second copy ends at (100,0,0).
-		 Multimesh.SetInstanceTransform(1,
+		 Multimesh.SetInstanceTransform(2,
 			new Transform3D(Basis.Identity, new Vector3(100, 0, 0)));
 	}
 }

@@ -49,6 +49,7 @@ public partial class PAenemieTest : CharacterBody3D
         
 
         Velocity = vel;
+        MoveAndSlide();
         
     }
 

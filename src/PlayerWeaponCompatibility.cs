@@ -22,9 +22,8 @@ public partial class PlayerWeaponCompatibility : PlayerMovement
 			gravity((float)delta);
 			if (holder.isSingleHanded())
 			{
-				// Rotation is skipped when either horizontal axis is zero, so purely axial
-				// movement keeps the facing.
-				if (Velocity.X != 0 && Velocity.Z != 0)
+				// Rotation is skipped only when there is no horizontal movement.
+				if (Velocity.X != 0 || Velocity.Z != 0)
 				{
 					rotateToVelocity((float)delta, 10f);
 				}

@@ -17,8 +17,8 @@ public partial class hitbox : Area3D
     }
 
     public void getDmg(float dmg2) {
-        // The parent must define getDmg.
-        GetParent().Call("getDmg", dmg2);
+        // The parent must define GetDamage, as EnemieBase does.
+        GetParent().Call("GetDamage", dmg2);
     }
 
     public void dealDmg(Node node) {

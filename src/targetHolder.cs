@@ -17,9 +17,7 @@ public partial class targetHolder : Node3D
 		List<Godot.Vector3> newTargets = new List<Godot.Vector3>();
 		foreach (Node3D target in targets)
 		{
-			// Offset is taken from twice the holder's position, so it only matches a plain offset
-			// when the holder starts at the origin.
-			newTargets.Add(target.GlobalPosition - GlobalPosition*2);
+			newTargets.Add(target.GlobalPosition - GlobalPosition);
 		}
 		targetsPosition = newTargets.ToArray();
 		//print for debug
