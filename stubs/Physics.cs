@@ -111,8 +111,6 @@ namespace Godot
 		internal IEnumerable<CollisionShape3D> Shapes() =>
 			GetChildren().OfType<CollisionShape3D>().Where(s => !s.Disabled && s.Shape != null);
 
-		internal bool Contains(Vector3 point) =>
-			Shapes().Any(s => s.Shape.Contains(s.GlobalTransform.AffineInverse() * point));
 	}
 
 	public partial class StaticBody3D : CollisionObject3D { }
@@ -126,14 +124,17 @@ namespace Godot
 		public event Action<Area3D> AreaEntered, AreaExited;
 
 		/// <summary>Emits entered and exited for the objects whose origin came into or left its shapes.</summary>
-		internal void Watch(List<CollisionObject3D> objects)
+		internal void Watch(List<CollisionObject3D> candidates)
 		{
-			var now = Monitoring
-				? objects.Where(o => o != this && o.IsInsideTree() && (o.CollisionLayer & CollisionMask) != 0
-					&& (o is not Area3D area || area.Monitorable) && Contains(o.GlobalPosition)).ToHashSet()
-				: new HashSet<CollisionObject3D>();
-			foreach (var o in now.Except(inside).ToArray()) Notify(o, true);
-			foreach (var o in inside.Except(now).ToArray()) Notify(o, false);
+			if (!Monitoring && inside.Count == 0) return;
+			var shapes = Shapes().Select(s => (s.Shape, Inverse: s.GlobalTransform.AffineInverse())).ToList();
+			var now = new HashSet<CollisionObject3D>();
+			foreach (var o in candidates)
+				if (Monitoring && o != this && (o is not Area3D area || area.Monitorable)
+					&& shapes.Any(s => s.Shape.Contains(s.Inverse * o.GlobalPosition)))
+					now.Add(o);
+			foreach (var o in now) if (!inside.Contains(o)) Notify(o, true);
+			foreach (var o in inside.ToArray()) if (!now.Contains(o)) Notify(o, false);
 		}
 
 		private void Notify(CollisionObject3D other, bool entered)
@@ -297,7 +298,13 @@ namespace Godot
 			var objects = Objects.ToList();
 			foreach (var body in objects.OfType<RigidBody3D>()) body.Integrate((float)delta);
 			foreach (var ray in tree.Nodes.OfType<RayCast3D>()) ray.Update();
-			foreach (var area in objects.OfType<Area3D>()) area.Watch(objects);
+			var byMask = new System.Collections.Generic.Dictionary<uint, List<CollisionObject3D>>();
+			foreach (var area in objects.OfType<Area3D>())
+			{
+				if (!byMask.TryGetValue(area.CollisionMask, out var candidates))
+					byMask[area.CollisionMask] = candidates = objects.FindAll(o => (o.CollisionLayer & area.CollisionMask) != 0);
+				area.Watch(candidates);
+			}
 		}
 	}
 }
