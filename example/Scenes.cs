@@ -24,7 +24,7 @@ public static class Scenes
 		var colliders = Add(target, "Colliders", new Colliders { CollisionLayer = 8 }, new Vector3(0, 0, 0.6f));
 		colliders.Set("selfHealth", 20f);
 		colliders.Set("armored", true);
-		Shape(colliders, Box(3, 3, 1));
+		Shape(colliders, Box(4, 4, 1));
 		var spawner = Add(enemies, "Spawner", new Spawner());
 		spawner.Set("EnemieScenes", new[] { new PackedScene(() => Walker(Vector3.Zero)) });
 		spawner.Set("EnemiePrices", new[] { 5 });

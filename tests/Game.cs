@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using Godot;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>A scene built by the start's own code, under a new scene tree, run frame by frame.</summary>
+public class Game
+{
+	public readonly SceneTree Tree = new();
+	public readonly Node World;
+
+	public Game(bool arena = false)
+	{
+		System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+		World = arena ? Scenes.ArenaScene() : Scenes.MainScene();
+		Tree.Root.AddChild(World);
+	}
+
+	public T Get<T>(string path) where T : class => World.GetNode<T>(path);
+
+	public void Frames(int count)
+	{
+		for (int i = 0; i < count; i++) Tree.ProcessFrame();
+	}
+
+	public void Seconds(double seconds) => Frames((int)Math.Round(seconds * 60));
+
+	public static void Press(string action, bool pressed = true) =>
+		Input.ParseInputEvent(new InputEventAction { Action = action, Pressed = pressed });
+
+	public static void Release(string action) => Press(action, false);
+
+	public static void Tap(string action)
+	{
+		Press(action);
+		Release(action);
+	}
+
+	public static void Mouse(float dx, float dy) => Input.ParseInputEvent(new InputEventMouseMotion { Relative = new Vector2(dx, dy) });
+
+	/// <summary>What the code printed while the action ran.</summary>
+	public static string Printed(Action action)
+	{
+		var saved = Console.Out;
+		var output = new StringWriter();
+		Console.SetOut(output);
+		try { action(); }
+		finally { Console.SetOut(saved); }
+		return output.ToString();
+	}
+
+	public static StaticBody3D Wall(Node parent, Vector3 position, Vector3 size, uint layer)
+	{
+		var wall = new StaticBody3D { Name = "TestWall", CollisionLayer = layer, Position = position };
+		wall.AddChild(new CollisionShape3D { Shape = new BoxShape3D { Size = size } });
+		parent.AddChild(wall);
+		return wall;
+	}
+}
