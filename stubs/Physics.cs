@@ -167,6 +167,9 @@ namespace Godot
 		{
 			bool wasOnFloor = onFloor, collided = false;
 			onFloor = false;
+			// A foot sunk into a floor, as after the body's shape grew, is lifted back onto it.
+			if (Cast(-UpDirection, out var sunk, UpDirection))
+				GlobalPosition = (Vector3)sunk["position"] - Foot + UpDirection * 0.001f;
 			var motion = Velocity * (float)SceneTree.FrameTime;
 			for (int i = 0; i < 4 && motion.LengthSquared() > 1e-12f; i++)
 			{
@@ -205,9 +208,9 @@ namespace Godot
 			return true;
 		}
 
-		private bool Cast(Vector3 motion, out Dictionary hit)
+		private bool Cast(Vector3 motion, out Dictionary hit, Vector3 start = default)
 		{
-			var foot = GlobalPosition + Foot;
+			var foot = GlobalPosition + Foot + start;
 			hit = GetWorld3D().DirectSpaceState.Cast(foot, foot + motion, CollisionMask, o => o is StaticBody3D && o != this);
 			return hit.Count != 0;
 		}
