@@ -103,7 +103,7 @@ public static class Scenes
 		var weapon = Add(Add(player, "WeaponHolder", new weaponHolder()), "Weapon", new WeaponBase());
 		Weapon(weapon, "Rifle");
 		Weapon(weapon, "Shotgun", ("TypeName", "shotgun"), ("singleHanded", true), ("canHold", false), ("magazineSize", 6),
-			("bulletsPerShot", 8), ("spread", 0.05f), ("fireRate", 0.8f), ("reloadTime", 2f), ("weight", 6f), ("weaponFov", 45f),
+			("bulletsPerShot", 8), ("spread", 0.03f), ("fireRate", 0.8f), ("reloadTime", 2f), ("weight", 6f), ("weaponFov", 45f),
 			("WeaponPower", WeaponComponent.PowerTypes.power));
 		Add(weapon, "BackAnchor", new Node3D { RotationDegrees = new Vector3(0, 0, 80) }, new Vector3(0.3f, 0.1f, 0.4f));
 		Add(weapon, "IKtarget_FrontHand", new Marker3D(), new Vector3(0.1f, 0, -0.4f));

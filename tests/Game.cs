@@ -12,22 +12,29 @@ public class Game
 
 	public Game(bool arena = false)
 	{
-		System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+		Detach();
 		World = arena ? Scenes.ArenaScene() : Scenes.MainScene();
 		Tree.Root.AddChild(World);
 	}
 
 	public T Get<T>(string path) where T : class => World.GetNode<T>(path);
 
+	/// <summary>The game's async void methods run on no synchronization context, so a test does not wait for them.</summary>
+	private static void Detach() => System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+
 	public void Frames(int count)
 	{
+		Detach();
 		for (int i = 0; i < count; i++) Tree.ProcessFrame();
 	}
 
 	public void Seconds(double seconds) => Frames((int)Math.Round(seconds * 60));
 
-	public static void Press(string action, bool pressed = true) =>
+	public static void Press(string action, bool pressed = true)
+	{
+		Detach();
 		Input.ParseInputEvent(new InputEventAction { Action = action, Pressed = pressed });
+	}
 
 	public static void Release(string action) => Press(action, false);
 
