@@ -64,7 +64,7 @@ public static class Scenes
 		var feet = Add(follower, "Feet", new targetHolder());
 		Add(feet, "FootL", new Marker3D(), new Vector3(0.3f, -0.9f, 0));
 		Add(feet, "FootR", new Marker3D(), new Vector3(-0.3f, -0.9f, 0));
-		Add(follower, "Step", new IK_target(), new Vector3(0, -0.9f, -0.3f));
+		Add(follower, "Step", new IK_target(), new Vector3(0, -0.9f, -0.3f)).TopLevel = true;
 		Body(objects, "Digger", new Digger(), new Vector3(10, 5, -5), 8);
 		Add(Body(objects, "PAenemie", new PAenemieTest(), new Vector3(15, 1, 15), 8), "Tail", new PAenemiePart(), new Vector3(0, 0, 1.5f));
 		var turret = Add(objects, "Turret", new EnemieWeaponBase(), new Vector3(10, 1, 10));
@@ -77,9 +77,10 @@ public static class Scenes
 		Shape(ear, new SphereShape3D { Radius = 25 });
 		Connect(ear, "body_entered", ear, "OnBodyEntered");
 		Connect(ear, "body_exited", ear, "OnBodyExited");
-		Add(Add(objects, "ClothAnchor", new Marker3D(), new Vector3(-3, 2, 3)), "Cloth", new clothFollower());
+		var clothAnchor = Add(objects, "ClothAnchor", new Marker3D(), new Vector3(-3, 2, 3));
+		Add(clothAnchor, "Cloth", new clothFollower());
 		Add(Add(objects, "Cape", new Node3D(), new Vector3(3, 2, 3)), "Joint", new clothJoint { ConstantForce = new Vector3(1, 0, 0) }, new Vector3(0, -0.5f, 0));
-		var clothRoot = Add(objects, "ClothRoot", new clothTarget(), new Vector3(0, 2, 5));
+		var clothRoot = Add(clothAnchor, "ClothRoot", new clothTarget(), new Vector3(0, 0, 1));
 		clothRoot.AddToGroup("root");
 		Add(Add(clothRoot, "Link", new Node3D()), "ClothTip", new clothTarget(), new Vector3(0, -0.5f, 0));
 		Add(objects, "Grass", new MultiMeshStart { Multimesh = new MultiMesh { InstanceCount = 3 } });

@@ -178,6 +178,25 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void CameraYawWrapsAcross180WithoutSpinningBack()
+	{
+		var game = new Game();
+		var cameraBase = game.Get<CameraController>("Objects/Player/CameraBase");
+		game.Frames(5);
+		cameraBase.virtualRotation = new Vector3(0, 175, 0);
+		game.Seconds(2);
+		Assert.Equal(175f, cameraBase.GlobalRotationDegrees.Y, 1);
+		Game.Mouse(-500f / 3, 0);
+		for (int i = 0; i < 60; i++)
+		{
+			game.Frames(1);
+			Assert.True(Mathf.Abs(cameraBase.GlobalRotationDegrees.Y) > 170f);
+		}
+		Assert.Equal(-175f, cameraBase.GlobalRotationDegrees.Y, 1);
+		Assert.Equal(-175f, cameraBase.virtualRotation.Y, 1);
+	}
+
+	[Fact]
 	public void CameraBaseTurnsSwapsAndStopsAtWallsForAPlainPlayer()
 	{
 		var game = new Game(arena: true);
