@@ -97,12 +97,7 @@ namespace Godot
 	{
 		public float Fov { get; set; } = 75f;
 
-		public bool Current
-		{
-			get => GetViewport()?.camera == this;
-			set { if (value && GetViewport() is { } viewport) viewport.camera = this; }
-		}
-
+		/// <summary>The first camera to enter the tree is the current one.</summary>
 		internal override void EnteredTree()
 		{
 			GetViewport().camera ??= this;
@@ -153,7 +148,6 @@ namespace Godot
 		public int FindBone(string name) => names.IndexOf(name);
 		public Vector3 GetBonePosePosition(int bone) => positions[bone];
 		public void SetBonePosePosition(int bone, Vector3 position) => positions[bone] = position;
-		public Quaternion GetBonePoseRotation(int bone) => rotations[bone];
 		public void SetBonePoseRotation(int bone, Quaternion rotation) => rotations[bone] = rotation;
 	}
 

@@ -12,14 +12,8 @@ namespace Godot
 	public partial class Resource : GodotObject
 	{
 		private readonly Rid rid = Rid.New();
-		public string ResourcePath { get; private set; } = "";
 		public Rid GetRid() => rid;
-
-		public void TakeOverPath(string path)
-		{
-			ResourcePath = path;
-			ResourceLoader.Cache[path] = this;
-		}
+		public void TakeOverPath(string path) => ResourceLoader.Cache[path] = this;
 	}
 
 	public static class ResourceLoader
@@ -29,7 +23,7 @@ namespace Godot
 		internal static readonly Dictionary<string, Resource> Cache = new();
 
 		/// <summary>The folder that holds project.godot, which res:// names.</summary>
-		public static string ProjectPath { get; } = FindProject();
+		private static readonly string ProjectPath = FindProject();
 
 		private static string FindProject()
 		{
@@ -110,7 +104,6 @@ namespace Godot
 		private readonly Dictionary<string, object> parameters = new();
 		public Shader Shader { get; set; }
 		public void SetShaderParameter(string param, object value) => parameters[param] = value;
-		public object GetShaderParameter(string param) => parameters.GetValueOrDefault(param);
 	}
 
 	public partial class StandardMaterial3D : Material

@@ -55,6 +55,7 @@ public class EnemyTests
 		var game = new Game();
 		var bot = game.Get<BoomBot>("Objects/Enemies/BoomBot");
 		var player = game.Get<Node3D>("Objects/Player");
+		player.GlobalPosition = new Vector3(10, 1, -20);
 		float start = bot.GlobalPosition.DistanceTo(player.GlobalPosition);
 		game.Seconds(1);
 		Assert.Equal(start - 4, bot.GlobalPosition.DistanceTo(player.GlobalPosition), 0);
