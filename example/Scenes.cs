@@ -36,7 +36,7 @@ public static class Scenes
 		var crosshair = Add(hud, "Crosshair", new UiPositioner { Size = new Vector2(16, 16) });
 		crosshair.Set("UV", new Vector2(0.5f, 0.5f));
 		var music = Add(world, "Music", new soundController { Stream = GD.Load<AudioStreamWav>(MusicPath), Autoplay = true });
-		Connect(music, "finished", music, "Loop");
+		music.Connect("finished", music, "Loop");
 		return world;
 	}
 
@@ -56,8 +56,8 @@ public static class Scenes
 		sender.Set("sender", true);
 		sender.Set("dmg", 5f);
 		Shape(sender, new SphereShape3D { Radius = 1.5f });
-		Connect(sender, "area_entered", sender, "OnAreaEntered");
-		Connect(sender, "body_entered", sender, "OnBodyEntered");
+		sender.Connect("area_entered", sender, "OnAreaEntered");
+		sender.Connect("body_entered", sender, "OnBodyEntered");
 
 		var follower = Body(objects, "Follower", new Follower(), new Vector3(-15, 1, 5), 8);
 		Shape(Add(follower, "Hitbox", new hitbox()), new SphereShape3D());
@@ -75,8 +75,8 @@ public static class Scenes
 		Body(objects, "Throwable", new ThrowableGrabber { Velocity = new Vector3(4, 3, 0) }, new Vector3(-5, 3, -5), 8, new SphereShape3D());
 		var ear = Add(objects, "NoiceArea", new noiceArea(), new Vector3(0, 1, -20));
 		Shape(ear, new SphereShape3D { Radius = 25 });
-		Connect(ear, "body_entered", ear, "OnBodyEntered");
-		Connect(ear, "body_exited", ear, "OnBodyExited");
+		ear.Connect("body_entered", ear, "OnBodyEntered");
+		ear.Connect("body_exited", ear, "OnBodyExited");
 		var clothAnchor = Add(objects, "ClothAnchor", new Marker3D(), new Vector3(-3, 2, 3));
 		Add(clothAnchor, "Cloth", new clothFollower());
 		Add(Add(objects, "Cape", new Node3D(), new Vector3(3, 2, 3)), "Joint", new clothJoint { ConstantForce = new Vector3(1, 0, 0) }, new Vector3(0, -0.5f, 0));
@@ -127,8 +127,8 @@ public static class Scenes
 		Add(player, "Head", new headIk(), new Vector3(0, 0.8f, 0));
 		var activator = Add(player, "CollisionActivator", new CollisionActivator { CollisionLayer = 0, CollisionMask = 16 });
 		Shape(activator, new SphereShape3D { Radius = 75 });
-		Connect(activator, "area_entered", activator, "OnAreaEntered");
-		Connect(activator, "area_exited", activator, "OnAreaExited");
+		activator.Connect("area_entered", activator, "OnAreaEntered");
+		activator.Connect("area_exited", activator, "OnAreaExited");
 	}
 
 	/// <summary>A weapon: child 1 the mesh over its ammo text, 2 the fire point, 3 the bullet spawner, 4 the laser.</summary>
@@ -153,8 +153,8 @@ public static class Scenes
 		var walker = Body(null, "Walker", new EnemieWalker(), position, 8);
 		var reinforcements = Add(walker, "Reinforcements", new Area3D { CollisionLayer = 0, CollisionMask = 8 });
 		Shape(reinforcements, new SphereShape3D { Radius = 10 });
-		Connect(reinforcements, "body_entered", walker, "OnEnemieEntered");
-		Connect(reinforcements, "body_exited", walker, "OnEnemieExited");
+		reinforcements.Connect("body_entered", walker, "OnEnemieEntered");
+		reinforcements.Connect("body_exited", walker, "OnEnemieExited");
 		return walker;
 	}
 
@@ -191,7 +191,4 @@ public static class Scenes
 		Add(parent, "Shape", new CollisionShape3D { Shape = shape }, position);
 
 	private static BoxShape3D Box(float x, float y, float z) => new() { Size = new Vector3(x, y, z) };
-
-	private static void Connect(GodotObject source, string signal, GodotObject target, string method) =>
-		source.Connect(signal, new Callable(target, method));
 }

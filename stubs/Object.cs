@@ -8,17 +8,16 @@ using System.Runtime.CompilerServices;
 
 namespace Godot
 {
-	public readonly record struct Rid(ulong Id)
+	/// <summary>Hands out GodotSharp's own Rid values, each with a new id.</summary>
+	internal static class RidSource
 	{
 		private static ulong last;
-		internal static Rid New() => new(++last);
-	}
 
-	public readonly struct Callable
-	{
-		public readonly GodotObject Target;
-		public readonly string Method;
-		public Callable(GodotObject target, string method) { Target = target; Method = method; }
+		internal static Rid New()
+		{
+			ulong id = ++last;
+			return Unsafe.As<ulong, Rid>(ref id);
+		}
 	}
 
 	public class GodotObject
@@ -37,7 +36,7 @@ namespace Godot
 			var parameters = info.GetParameters();
 			var full = new object[parameters.Length];
 			for (int i = 0; i < full.Length; i++)
-				full[i] = i < args.Length ? Variant.To(args[i], parameters[i].ParameterType) : parameters[i].DefaultValue;
+				full[i] = i < args.Length ? ByName.To(args[i], parameters[i].ParameterType) : parameters[i].DefaultValue;
 			return info.Invoke(this, BindingFlags.DoNotWrapExceptions, null, full, null);
 		}
 
@@ -47,7 +46,7 @@ namespace Godot
 
 		private MethodInfo FindMethod(string name, int argCount)
 		{
-			foreach (var candidate in new[] { name, Variant.Pascal(name) })
+			foreach (var candidate in new[] { name, ByName.Pascal(name) })
 				foreach (var m in GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
 				{
 					var ps = m.GetParameters();
@@ -62,8 +61,8 @@ namespace Godot
 		public void Set(string property, object value)
 		{
 			var member = FindMember(property);
-			if (member is FieldInfo f) f.SetValue(this, Variant.To(value, f.FieldType));
-			else if (member is PropertyInfo p) p.SetValue(this, Variant.To(value, p.PropertyType));
+			if (member is FieldInfo f) f.SetValue(this, ByName.To(value, f.FieldType));
+			else if (member is PropertyInfo p) p.SetValue(this, ByName.To(value, p.PropertyType));
 			else throw new MissingMemberException(GetType().Name, property);
 		}
 
@@ -77,7 +76,7 @@ namespace Godot
 		{
 			const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly;
 			for (var type = GetType(); type != null; type = type.BaseType)
-				foreach (var candidate in new[] { name, Variant.Pascal(name) })
+				foreach (var candidate in new[] { name, ByName.Pascal(name) })
 				{
 					MemberInfo m = type.GetField(candidate, flags) ?? (MemberInfo)type.GetProperty(candidate, flags);
 					if (m != null) return m;
@@ -85,7 +84,8 @@ namespace Godot
 			return null;
 		}
 
-		public void Connect(string signal, Callable callable) => Listen(signal, args => callable.Target.Call(callable.Method, args));
+		/// <summary>Connects a signal to a method of target by name, as a scene file does.</summary>
+		public void Connect(string signal, GodotObject target, string method) => Listen(signal, args => target.Call(method, args));
 
 		internal void Listen(string signal, Action<object[]> action)
 		{
@@ -132,7 +132,7 @@ namespace Godot
 	}
 
 	/// <summary>Conversions for values handed over by name (calls, Set, resource files).</summary>
-	internal static class Variant
+	internal static class ByName
 	{
 		public static string Pascal(string snake) =>
 			string.Concat(snake.Split('_', StringSplitOptions.RemoveEmptyEntries).Select(w => char.ToUpperInvariant(w[0]) + w[1..]));
@@ -264,7 +264,7 @@ namespace Godot
 
 	public partial class World3D : GodotObject
 	{
-		public Rid Scenario { get; } = Rid.New();
+		public Rid Scenario { get; } = RidSource.New();
 		public PhysicsDirectSpaceState3D DirectSpaceState { get; internal init; }
 	}
 

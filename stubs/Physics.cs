@@ -103,7 +103,7 @@ namespace Godot
 
 	public partial class CollisionObject3D : Node3D
 	{
-		private readonly Rid rid = Rid.New();
+		private readonly Rid rid = RidSource.New();
 		public uint CollisionLayer { get; set; } = 1;
 		public uint CollisionMask { get; set; } = 1;
 		public Rid GetRid() => rid;

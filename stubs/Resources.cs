@@ -11,7 +11,7 @@ namespace Godot
 {
 	public partial class Resource : GodotObject
 	{
-		private readonly Rid rid = Rid.New();
+		private readonly Rid rid = RidSource.New();
 		public Rid GetRid() => rid;
 		public void TakeOverPath(string path) => ResourceLoader.Cache[path] = this;
 	}
@@ -71,7 +71,7 @@ namespace Godot
 					var pair = line.Split('=', 2);
 					var value = pair[1].Trim();
 					var sub = Regex.Match(value, "^SubResource\\(\"([^\"]+)\"\\)$");
-					current.Set(Variant.Pascal(pair[0].Trim()), sub.Success ? subResources[sub.Groups[1].Value]
+					current.Set(ByName.Pascal(pair[0].Trim()), sub.Success ? subResources[sub.Groups[1].Value]
 						: bool.TryParse(value, out var flag) ? flag
 						: double.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, out var number) ? number
 						: value.Trim('"'));
@@ -178,7 +178,7 @@ namespace Godot
 
 		public static Rid InstanceCreate()
 		{
-			var rid = Rid.New();
+			var rid = RidSource.New();
 			Instances[rid] = new Instance();
 			return rid;
 		}
