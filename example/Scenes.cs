@@ -56,11 +56,15 @@ public static class Scenes
 		sender.Set("sender", true);
 		sender.Set("dmg", 5f);
 		Shape(sender, new SphereShape3D { Radius = 1.5f });
-		sender.Connect("area_entered", sender, "OnAreaEntered");
-		sender.Connect("body_entered", sender, "OnBodyEntered");
 
 		var follower = Body(objects, "Follower", new Follower(), new Vector3(-15, 1, 5), 8);
-		Shape(Add(follower, "Hitbox", new hitbox()), new SphereShape3D());
+		var receiver = Add(follower, "Hitbox", new hitbox());
+		Shape(receiver, new SphereShape3D());
+		foreach (var box in new[] { sender, receiver })
+		{
+			box.Connect("area_entered", box, "OnAreaEntered");
+			box.Connect("body_entered", box, "OnBodyEntered");
+		}
 		var feet = Add(follower, "Feet", new targetHolder());
 		Add(feet, "FootL", new Marker3D(), new Vector3(0.3f, -0.9f, 0));
 		Add(feet, "FootR", new Marker3D(), new Vector3(-0.3f, -0.9f, 0));
