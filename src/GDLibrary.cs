@@ -7,7 +7,7 @@ public static class GDLibrary
 {
 	public static float lerpf(float from, float to, float weight)
 	{
-		return from + (to - from) * weight;
+		return Mathf.Lerp(from, to, weight);
 	}
 
 	public static float clampf(float value, float min, float max)

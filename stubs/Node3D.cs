@@ -121,7 +121,7 @@ namespace Godot
 		public void CreateTrimeshCollision()
 		{
 			var body = new StaticBody3D();
-			body.AddChild(new CollisionShape3D { Shape = new ConcavePolygonShape3D { Source = Mesh } });
+			body.AddChild(new CollisionShape3D { Shape = new ConcavePolygonShape3D() });
 			AddChild(body);
 		}
 	}

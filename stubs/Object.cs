@@ -93,7 +93,7 @@ namespace Godot
 			list.Add(action);
 		}
 
-		public void EmitSignal(string signal, params object[] args)
+		internal void EmitSignal(string signal, params object[] args)
 		{
 			if (connections.TryGetValue(signal, out var list))
 				foreach (var action in list.ToArray()) action(args);

@@ -84,16 +84,13 @@ namespace Godot
 	/// <summary>Holds its height data only; nothing collides with it here.</summary>
 	public partial class HeightMapShape3D : Shape3D
 	{
-		public int MapWidth { get; set; } = 2;
-		public int MapDepth { get; set; } = 2;
-		public float[] MapData { get; set; } = new float[4];
+		public int MapWidth { get; set; }
+		public int MapDepth { get; set; }
+		public float[] MapData { get; set; }
 	}
 
-	/// <summary>Holds the mesh it was made from only; nothing collides with it here.</summary>
-	public partial class ConcavePolygonShape3D : Shape3D
-	{
-		public Mesh Source { get; set; }
-	}
+	/// <summary>Nothing collides with it here.</summary>
+	public partial class ConcavePolygonShape3D : Shape3D { }
 
 	public partial class CollisionShape3D : Node3D
 	{
@@ -110,7 +107,6 @@ namespace Godot
 
 		internal IEnumerable<CollisionShape3D> Shapes() =>
 			GetChildren().OfType<CollisionShape3D>().Where(s => !s.Disabled && s.Shape != null);
-
 	}
 
 	public partial class StaticBody3D : CollisionObject3D { }
@@ -163,9 +159,9 @@ namespace Godot
 		private Vector3 Foot => new(0, Shapes().Select(s => s.Position.Y - s.Shape.Extents.Y).DefaultIfEmpty(0).Min(), 0);
 
 		/// <summary>Moves by Velocity over the frame, stopping on static bodies and sliding along them.</summary>
-		public bool MoveAndSlide()
+		public void MoveAndSlide()
 		{
-			bool wasOnFloor = onFloor, collided = false;
+			bool wasOnFloor = onFloor;
 			onFloor = false;
 			// A foot sunk into a floor, as after the body's shape grew, is lifted back onto it.
 			if (Cast(-UpDirection, out var sunk, UpDirection))
@@ -178,7 +174,6 @@ namespace Godot
 					GlobalPosition += motion;
 					break;
 				}
-				collided = true;
 				var normal = (Vector3)hit["normal"];
 				var travel = (Vector3)hit["position"] - (GlobalPosition + Foot);
 				GlobalPosition += travel + normal * 0.001f;
@@ -194,18 +189,14 @@ namespace Godot
 				GlobalPosition = (Vector3)floor["position"] - Foot + UpDirection * 0.001f;
 				onFloor = true;
 			}
-			return collided;
 		}
 
-		public bool MoveAndCollide(Vector3 motion)
+		public void MoveAndCollide(Vector3 motion)
 		{
-			if (!Cast(motion, out var hit))
-			{
+			if (Cast(motion, out var hit))
+				GlobalPosition = (Vector3)hit["position"] - Foot + (Vector3)hit["normal"] * 0.001f;
+			else
 				GlobalPosition += motion;
-				return false;
-			}
-			GlobalPosition = (Vector3)hit["position"] - Foot + (Vector3)hit["normal"] * 0.001f;
-			return true;
 		}
 
 		private bool Cast(Vector3 motion, out Dictionary hit, Vector3 start = default)

@@ -108,8 +108,8 @@ namespace Godot
 
 	public partial class StandardMaterial3D : Material
 	{
-		public Color AlbedoColor { get; set; } = Colors.White;
-		public Color Emission { get; set; } = Colors.Black;
+		public Color AlbedoColor { get; set; }
+		public Color Emission { get; set; }
 	}
 
 	public partial class Mesh : Resource { }
@@ -127,19 +127,19 @@ namespace Godot
 
 	public partial class SphereMesh : PrimitiveMesh
 	{
-		public float Radius { get; set; } = 0.5f;
-		public float Height { get; set; } = 1f;
-		public int RadialSegments { get; set; } = 64;
-		public int Rings { get; set; } = 32;
+		public float Radius { get; set; }
+		public float Height { get; set; }
+		public int RadialSegments { get; set; }
+		public int Rings { get; set; }
 	}
 
 	public partial class CylinderMesh : PrimitiveMesh
 	{
-		public float TopRadius { get; set; } = 0.5f;
-		public float BottomRadius { get; set; } = 0.5f;
-		public float Height { get; set; } = 2f;
-		public int RadialSegments { get; set; } = 64;
-		public int Rings { get; set; } = 4;
+		public float TopRadius { get; set; }
+		public float BottomRadius { get; set; }
+		public float Height { get; set; }
+		public int RadialSegments { get; set; }
+		public int Rings { get; set; }
 	}
 
 	public partial class TextMesh : PrimitiveMesh
@@ -246,12 +246,12 @@ namespace Godot
 		public float FractalWeightedStrength { get; set; }
 		public bool DomainWarpEnabled { get; set; }
 		public DomainWarpTypeEnum DomainWarpType { get; set; }
-		public float DomainWarpAmplitude { get; set; } = 30f;
-		public float DomainWarpFrequency { get; set; } = 0.05f;
-		public DomainWarpFractalTypeEnum DomainWarpFractalType { get; set; } = DomainWarpFractalTypeEnum.Progressive;
-		public int DomainWarpFractalOctaves { get; set; } = 5;
-		public float DomainWarpFractalLacunarity { get; set; } = 6f;
-		public float DomainWarpFractalGain { get; set; } = 0.5f;
+		public float DomainWarpAmplitude { get; set; }
+		public float DomainWarpFrequency { get; set; }
+		public DomainWarpFractalTypeEnum DomainWarpFractalType { get; set; }
+		public int DomainWarpFractalOctaves { get; set; }
+		public float DomainWarpFractalLacunarity { get; set; }
+		public float DomainWarpFractalGain { get; set; }
 
 		internal float Sample(float x, float y)
 		{
@@ -293,9 +293,9 @@ namespace Godot
 	public partial class AudioStreamWav : AudioStream
 	{
 		public byte[] Data { get; set; } = System.Array.Empty<byte>();
-		public int MixRate { get; set; } = 44100;
+		public int MixRate { get; set; }
 		public bool Stereo { get; set; }
-		public int BitsPerSample { get; set; } = 16;
+		public int BitsPerSample { get; set; }
 		public override double GetLength() => Data.Length / (double)(MixRate * (Stereo ? 2 : 1) * BitsPerSample / 8);
 
 		/// <summary>Reads a RIFF WAV file: its fmt chunk and its sample data.</summary>
