@@ -119,7 +119,8 @@ public static class Scenes
 		var legSkeleton = Add(Add(Add(animation, "Armature", new Node3D()), "Model", new Node3D()), "Skeleton", new Skeleton3D());
 		legSkeleton.AddBone("spine");
 		for (int i = 0; i < 4; i++) Add(legSkeleton, "Bone" + i, new Node3D());
-		Add(legSkeleton, "LegIK", new SkeletonIK3D { Magnet = new Vector3(0, 0, -1) });
+		Add(legSkeleton, "RightLegIK", new SkeletonIK3D { Magnet = new Vector3(0, 0, -1) });
+		Add(legSkeleton, "LeftLegIK", new SkeletonIK3D { Magnet = new Vector3(0, 0, -1) });
 		var legs = Add(animation, "Legs", new legIkController(), new Vector3(0, -0.5f, 0));
 		Add(legs, "FootR", new Marker3D(), new Vector3(-0.2f, -0.4f, 0));
 		Add(legs, "FootL", new Marker3D(), new Vector3(0.2f, -0.4f, 0));

@@ -19,7 +19,7 @@ public partial class bulletSpawner : Node3D
 		RigidBody3D bulletInstance = (RigidBody3D)bulletScene.Instantiate();
 
 		AddChild(bulletInstance);
-		bulletInstance.Position = Position;
+		bulletInstance.GlobalPosition = GlobalPosition;
 
 		// The direction is normalized, so power alone sets the impulse strength; a zero direction
 		// gives no push.

@@ -26,8 +26,7 @@ public partial class IK_target : Marker3D
 		{
 			// if distance is too big start moving to new position
 			moving = true;
-			// Ten times the gap means the marker would cover it in 0.1 s; movement still runs up
-			// to 1 s unless a new gap restarts it.
+			// Ten times the gap means the marker covers it in 0.1 s, so movement stops after 0.1 s.
 			velocity = (curPosition - GlobalPosition)*10;
 			time = 0;
 		}
@@ -36,7 +35,7 @@ public partial class IK_target : Marker3D
 		{
 			GlobalPosition += velocity * (float)delta;
 			time += (float)delta;
-			if (time > 1)
+			if (time >= 0.1f)
 			{
 				moving = false;
 			}

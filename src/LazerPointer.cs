@@ -83,5 +83,15 @@ public partial class LazerPointer : Node3D
 	}
 
 	private float lazerLength = 25.0f;
+
+	public override void _Notification(int what)
+	{
+		// The instances are not freed with the node, so they would stay drawn after it is gone.
+		if (what == NotificationPredelete)
+		{
+			RenderingServer.FreeRid(pointerInstance);
+			RenderingServer.FreeRid(lazerInstance);
+		}
+	}
 	
 }

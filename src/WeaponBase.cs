@@ -213,6 +213,14 @@ public partial class WeaponBase : Node3D
 
 		RenderingServer.InstanceSetVisible(pointerInstance, false);
 	}
+	public override void _Notification(int what)
+	{
+		// The pointer instance is not freed with the node, so it would stay drawn after it is gone.
+		if (what == NotificationPredelete)
+		{
+			RenderingServer.FreeRid(pointerInstance);
+		}
+	}
 	private void getRay()
 	{
 		var from = firePoint.GlobalPosition;
@@ -254,10 +262,11 @@ public partial class WeaponBase : Node3D
 	private async void shoot()
 	{
 		// Runs from _PhysicsProcess while shootPressed is held, so canShoot is the only thing
-		// spacing shots; afterShot clears it for fireRate seconds after the whole burst, so the
-		// burst delay and fire rate add up.
+		// spacing shots; it is cleared for the whole burst, then afterShot keeps it cleared for
+		// fireRate seconds, so the burst delay and fire rate add up.
 		if (canShoot && curWeapon.curAmmo > 0 && !reloading)
 		{
+			canShoot = false;
 			for (int j = 0; j < curWeapon.bulletsPerBurst; j++)
 			{
 				for (int i = 0; i < curWeapon.bulletsPerShot; i++)
@@ -316,9 +325,8 @@ public partial class WeaponBase : Node3D
 				if (curWeapon.bulletsPerBurst > 1)
 				{
 
-					// This await returns control to the engine mid-burst, so canShoot stays true
-					// until the burst ends; a held trigger can start another shoot() call on a
-					// later physics frame while this burst is still running.
+					// This await returns control to the engine mid-burst; canShoot stays false, so a
+					// held trigger starts no other burst while this one is still running.
 					await ToSignal(GetTree().CreateTimer(curWeapon.burstTimer,true,false,false), "timeout");
 				}
 			}

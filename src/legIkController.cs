@@ -30,7 +30,7 @@ public partial class legIkController : Node3D {
     legRPosition = legR.GlobalPosition;
     lastPosition = GlobalPosition;
     legRIk = GetParent().GetChild(0).GetChild(0).GetChild(0).GetChild<SkeletonIK3D>(4);
-    legLIk = GetParent().GetChild(0).GetChild(0).GetChild(0).GetChild<SkeletonIK3D>(4);
+    legLIk = GetParent().GetChild(0).GetChild(0).GetChild(0).GetChild<SkeletonIK3D>(5);
     legLMagnet = legLIk.Magnet;
     legRMagnet = legRIk.Magnet;
     curStepDistance = walkStepDistance;
@@ -204,16 +204,16 @@ public partial class legIkController : Node3D {
   public void dampLeftLeg(float delta) {
     // A foot more than 0.9 from its hip point gets its target pulled back to legLen along the same
     // direction.
-    if ((legL.GlobalPosition - (GlobalPosition - 0.2f * GlobalBasis.X)).Length() > 0.9f) {
-      Vector3 ass = (legL.GlobalPosition - (GlobalPosition - 0.2f / legLen * GlobalBasis.X)).Normalized() * legLen;
-      legLTarget = GlobalPosition - 0.2f * GlobalBasis.X + ass;
+    if ((legL.GlobalPosition - (GlobalPosition + 0.2f * GlobalBasis.X)).Length() > 0.9f) {
+      Vector3 ass = (legL.GlobalPosition - (GlobalPosition + 0.2f * GlobalBasis.X)).Normalized() * legLen;
+      legLTarget = GlobalPosition + 0.2f * GlobalBasis.X + ass;
     }
   }
 
   public void dampRightLeg(float delta) {
-    if ((legR.GlobalPosition - (GlobalPosition + 0.2f * GlobalBasis.X)).Length() > 0.9f) {
-      Vector3 ass = (legR.GlobalPosition - (GlobalPosition + 0.2f / legLen * GlobalBasis.X)).Normalized() * legLen;
-      legRTarget = GlobalPosition + 0.2f * GlobalBasis.X + ass;
+    if ((legR.GlobalPosition - (GlobalPosition - 0.2f * GlobalBasis.X)).Length() > 0.9f) {
+      Vector3 ass = (legR.GlobalPosition - (GlobalPosition - 0.2f * GlobalBasis.X)).Normalized() * legLen;
+      legRTarget = GlobalPosition - 0.2f * GlobalBasis.X + ass;
     }
   }
 

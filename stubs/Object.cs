@@ -24,6 +24,9 @@ namespace Godot
 	{
 		private readonly Dictionary<string, List<Action<object[]>>> connections = new();
 		internal bool freed;
+		public const int NotificationPredelete = 1;
+
+		public virtual void _Notification(int what) { }
 
 		public object Call(string method, params object[] args)
 		{
@@ -242,6 +245,7 @@ namespace Godot
 		internal void Free()
 		{
 			freed = true;
+			_Notification(NotificationPredelete);
 			foreach (var child in children) child.Free();
 		}
 

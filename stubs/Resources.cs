@@ -187,6 +187,7 @@ namespace Godot
 		public static void InstanceSetScenario(Rid instance, Rid scenario) => Instances[instance].Scenario = scenario;
 		public static void InstanceSetVisible(Rid instance, bool visible) => Instances[instance].Visible = visible;
 		public static void InstanceSetTransform(Rid instance, Transform3D transform) => Instances[instance].Transform = transform;
+		public static void FreeRid(Rid rid) => Instances.Remove(rid);
 		public static void InstanceGeometrySetCastShadowsSetting(Rid instance, ShadowCastingSetting setting) => Instances[instance].CastShadows = setting;
 	}
 

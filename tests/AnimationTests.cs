@@ -31,6 +31,14 @@ public class AnimationTests
 		}
 		Assert.True(leftOnly > 5 && rightOnly > 5, $"{leftOnly} {rightOnly}");
 
+		while (legs.LegController() != 1) game.Frames(1);
+		var farFoot = new Vector3(-0.2f, -0.5f, 1.5f);
+		feet[1].Position = farFoot;
+		game.Frames(1);
+		var rightHip = legs.GlobalPosition - 0.2f * legs.GlobalBasis.X;
+		var reach = (legs.GlobalTransform * farFoot - rightHip).Normalized() * legs.legLen;
+		Assert.True(((Vector3)legs.Get("legRTarget") - (rightHip + reach)).Length() < 1e-3f);
+
 		Game.Release("ui_up");
 		game.Seconds(3);
 		Assert.Equal(rest, skeleton.GetBonePosePosition(0));
@@ -83,7 +91,11 @@ public class AnimationTests
 		Assert.True((foot.GlobalPosition - (feet.GlobalPosition + feet.targetsPosition[0])).Length() <= 0.51f);
 
 		Assert.Equal(stepStart, step.GlobalPosition);
-		game.Seconds(1);
+		for (int i = 0; i < 60; i++)
+		{
+			game.Frames(1);
+			Assert.True((step.GlobalPosition - (Vector3)step.Get("curPosition")).Dot(follower.Velocity) <= 0);
+		}
 		Assert.NotEqual(stepStart, step.GlobalPosition);
 		Assert.True(step.GlobalPosition.DistanceTo(follower.GlobalPosition) < 5f);
 

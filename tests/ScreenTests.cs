@@ -50,6 +50,11 @@ public class ScreenTests
 		Assert.False(pointer.Visible);
 		Assert.Equal(25f, cylinder.Height);
 		Assert.True((beam.Transform.Origin - new Vector3(2, 1, 10.5f)).Length() < 0.001f);
+
+		laser.QueueFree();
+		game.Frames(1);
+		Assert.DoesNotContain(pointer, RenderingServer.Instances.Values);
+		Assert.DoesNotContain(beam, RenderingServer.Instances.Values);
 	}
 
 	[Fact]

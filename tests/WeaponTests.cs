@@ -52,10 +52,16 @@ public class WeaponTests
 		var casing = rifle.GetChild(3).GetChildren().OfType<bullet>().Single();
 		Assert.True(casing.TopLevel);
 		Assert.True(casing.LinearVelocity.Length() > 1.5f);
+		var spawnedAt = casing.GlobalPosition - casing.LinearVelocity * (float)SceneTree.FrameTime;
+		Assert.True((spawnedAt - rifle.GetNode<Node3D>("BulletSpawner").GlobalPosition).Length() < 0.03f);
 		game.Seconds(14.8);
 		Assert.Equal(1, Bullets(rifle));
 		game.Seconds(0.3);
 		Assert.Equal(0, Bullets(rifle));
+
+		weapon.QueueFree();
+		game.Frames(1);
+		Assert.DoesNotContain(pointer, RenderingServer.Instances.Values);
 	}
 
 	[Fact]
@@ -138,6 +144,12 @@ public class WeaponTests
 		game.Seconds(0.2);
 		Shoot();
 		Assert.Equal(26, rifle.curAmmo);
+
+		game.Seconds(1);
+		rifle.Set("canHold", true);
+		Assert.Equal(24, rifle.curAmmo);
+		Shoot(10);
+		Assert.Equal(21, rifle.curAmmo);
 	}
 
 	[Fact]
