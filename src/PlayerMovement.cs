@@ -104,49 +104,49 @@ public partial class PlayerMovement : CharacterBody3D
 	}
 
 	public void setVelocity(float delta){
-		Vector3 y = Velocity; //we start with 
+		Vector3 targetVelocity = Velocity; //we start with 
 		var input_vector = Input.GetVector("ui_left","ui_right","ui_up","ui_down");
 		// Input is turned by the camera base; Y is dropped and renormalized so looking up or down
 		// doesn't slow movement. With no input this stays zero.
-		Vector3 m3 = (cameraBase.GlobalBasis * new Vector3(input_vector.X,0,input_vector.Y)).Normalized();
-		Vector3 m4 = new Vector3(m3.X,0,m3.Z).Normalized();
+		Vector3 inputDirection = (cameraBase.GlobalBasis * new Vector3(input_vector.X,0,input_vector.Y)).Normalized();
+		Vector3 moveDirection = new Vector3(inputDirection.X,0,inputDirection.Z).Normalized();
 
 		//edge case: when standing still for a while toggle back to walking
-		if(m4 == Vector3.Zero && state == States.Run){
+		if(moveDirection == Vector3.Zero && state == States.Run){
 			state = States.Walk;
 			running = false;
 		}
 
 		if(state == States.Walk || state == States.Idle || (state == States.Air && !running)){
-			y.X = m4.X * walkSpeed ;
-			y.Z = m4.Z * walkSpeed ;
+			targetVelocity.X = moveDirection.X * walkSpeed ;
+			targetVelocity.Z = moveDirection.Z * walkSpeed ;
 		}
 		else if(state == States.Run || (state == States.Air && running)){
-			y.X = m4.X * runSpeed;
-			y.Z = m4.Z * runSpeed;
+			targetVelocity.X = moveDirection.X * runSpeed;
+			targetVelocity.Z = moveDirection.Z * runSpeed;
 		}
 		else if(state == States.Crouched){
-			y.X = m4.X * crouchSpeed;
-			y.Z = m4.Z * crouchSpeed; 
+			targetVelocity.X = moveDirection.X * crouchSpeed;
+			targetVelocity.Z = moveDirection.Z * crouchSpeed; 
 		}
 
 		//Gradually accelerating/deaccelerating X and Z using lerp 
-		if(Velocity.Length() < y.Length() && state != States.Air){
-			Velocity = y;
+		if(Velocity.Length() < targetVelocity.Length() && state != States.Air){
+			Velocity = targetVelocity;
 		}
 		else{
 			//if we are dashing we lerp back to walk speed
 			if(state == States.Dash){
 				// Dash speed decays toward walkSpeed along the current direction, keeping the dash
 				// direction whatever the input.
-				Velocity = Velocity.Lerp(Velocity.Normalized()*walkSpeed,5*(float)delta);
+				Velocity = Velocity.Lerp(Velocity.Normalized()*walkSpeed,5*delta);
 			}
 			else if(state != States.Air){
-				Velocity = Velocity.Lerp(y,10*(float)delta); //interpolation, adding up to y with weighted amout per frame
+				Velocity = Velocity.Lerp(targetVelocity,10*delta); //interpolation, adding up to targetVelocity with weighted amout per frame
 
 			}
 			else{
-				Velocity = Velocity.Lerp(y,airAccel*(float)delta); //air acceleration is slower so its harder to change movement while jumping
+				Velocity = Velocity.Lerp(targetVelocity,airAccel*delta); //air acceleration is slower so its harder to change movement while jumping
 			}
 			// Lerp never reaches zero exactly; the snap lets stateMashine see Velocity ==
 			// Vector3.Zero and go Idle.
@@ -161,9 +161,9 @@ public partial class PlayerMovement : CharacterBody3D
 
 	//Jumping!s
 	public void jump(){
-		Vector3 y = Velocity;
-		y.Y = jumpPower;
-		Velocity = y;
+		Vector3 velocity = Velocity;
+		velocity.Y = jumpPower;
+		Velocity = velocity;
 	}
 
 	//Gravity...isnt OP?
@@ -188,10 +188,10 @@ public partial class PlayerMovement : CharacterBody3D
 		if(noY != Vector3.Zero){ //this meand y == 0
 			// Target is a point one velocity ahead at the same height, so the body turns only
 			// around the vertical axis.
-			Vector3 a = (Velocity+Position);
-			a.Y = Position.Y;
-			Transform3D b = Transform.LookingAt(a,Vector3.Up); //calculates the transformation needed for the object to face somewhere
-			Transform = Transform.InterpolateWith(b,speed*delta); //smooth it out, adding again
+			Vector3 target = Velocity+Position;
+			target.Y = Position.Y;
+			Transform3D wantedTransform = Transform.LookingAt(target,Vector3.Up); //calculates the transformation needed for the object to face somewhere
+			Transform = Transform.InterpolateWith(wantedTransform,speed*delta); //smooth it out, adding again
 		}
 	}
 
@@ -199,8 +199,8 @@ public partial class PlayerMovement : CharacterBody3D
 	public void rotateToCamera(float delta, float speed = 10){
 		Vector3 camera_ray = Position + camera.ProjectRayNormal(GetViewport().GetVisibleRect().Size/2);
 		camera_ray.Y = Position.Y;
-		Transform3D b = Transform.LookingAt(camera_ray,Vector3.Up); //calculates the transformation needed for the object to face somewhere
-		Transform = Transform.InterpolateWith(b,speed*delta); //smooth it out, adding again
+		Transform3D wantedTransform = Transform.LookingAt(camera_ray,Vector3.Up); //calculates the transformation needed for the object to face somewhere
+		Transform = Transform.InterpolateWith(wantedTransform,speed*delta); //smooth it out, adding again
 	}
 
 	public void stateMashine(){
@@ -233,7 +233,7 @@ public partial class PlayerMovement : CharacterBody3D
 		if(crouching){
 			crouching = false;
 			((CapsuleShape3D)GetChild<CollisionShape3D>(2).Shape).Height = baseHeight;
-			((CollisionShape3D)GetChild<CollisionShape3D>(2)).Position = new Vector3(0,.1f,0);
+			GetChild<CollisionShape3D>(2).Position = new Vector3(0,.1f,0);
 			
 
 			var temp = Position;
@@ -244,7 +244,7 @@ public partial class PlayerMovement : CharacterBody3D
 		else{
 			crouching = true;
 			((CapsuleShape3D)GetChild<CollisionShape3D>(2).Shape).Height = baseHeight*0.7f;
-			((CollisionShape3D)GetChild<CollisionShape3D>(2)).Position = new Vector3(0,.3f,0);
+			GetChild<CollisionShape3D>(2).Position = new Vector3(0,.3f,0);
 
 			var temp = Position;
 			temp.Y -= 0.1f;
@@ -261,9 +261,9 @@ public partial class PlayerMovement : CharacterBody3D
 			state = States.Dash;
 			//set velocity to direction basic
 			var input_vector = Input.GetVector("ui_left","ui_right","ui_up","ui_down");
-			Vector3 v1 = (cameraBase.GlobalBasis * new Vector3(input_vector.X,0,input_vector.Y)).Normalized();
-			Vector3 v2 = new Vector3(v1.X,0,v1.Z).Normalized();
-			Velocity = v2*dashSpeed;
+			Vector3 inputDirection = (cameraBase.GlobalBasis * new Vector3(input_vector.X,0,input_vector.Y)).Normalized();
+			Vector3 moveDirection = new Vector3(inputDirection.X,0,inputDirection.Z).Normalized();
+			Velocity = moveDirection*dashSpeed;
 
 			dashCd(dashTime, dashCooldown);
 		}

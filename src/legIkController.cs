@@ -122,21 +122,21 @@ public partial class legIkController : Node3D {
       if (LegController() == 1) {
         // ±0.2 along the body's X axis places each foot ray beside the body.
         legLTarget = getTarget(legLParameters, 0.2f, 0);
-        moveLeftLeg((float)delta);
-        dampRightLeg((float)delta);
+        moveLeftLeg(delta);
+        dampRightLeg(delta);
         legRPosition = legRPosition.Lerp(legRTarget, curLerpSpeed * delta);
         legR.GlobalPosition = legRPosition;
       }
       else if (LegController() == -1) {
         legRTarget = getTarget(legRParameters, -0.2f, 0);
-        moveRightLeg((float)delta);
-        dampLeftLeg((float)delta);
+        moveRightLeg(delta);
+        dampLeftLeg(delta);
         legLPosition = legLPosition.Lerp(legLTarget, curLerpSpeed * delta);
         legL.GlobalPosition = legLPosition;
       }
       else {
-        dampLeftLeg((float)delta);
-        dampRightLeg((float)delta);
+        dampLeftLeg(delta);
+        dampRightLeg(delta);
         legLPosition = legLPosition.Lerp(legLTarget, curLerpSpeed * delta);
         legL.GlobalPosition = legLPosition;
         legRPosition = legRPosition.Lerp(legRTarget, curLerpSpeed * delta);
@@ -205,15 +205,15 @@ public partial class legIkController : Node3D {
     // A foot more than 0.9 from its hip point gets its target pulled back to legLen along the same
     // direction.
     if ((legL.GlobalPosition - (GlobalPosition + 0.2f * GlobalBasis.X)).Length() > 0.9f) {
-      Vector3 ass = (legL.GlobalPosition - (GlobalPosition + 0.2f * GlobalBasis.X)).Normalized() * legLen;
-      legLTarget = GlobalPosition + 0.2f * GlobalBasis.X + ass;
+      Vector3 hipToFoot = (legL.GlobalPosition - (GlobalPosition + 0.2f * GlobalBasis.X)).Normalized() * legLen;
+      legLTarget = GlobalPosition + 0.2f * GlobalBasis.X + hipToFoot;
     }
   }
 
   public void dampRightLeg(float delta) {
     if ((legR.GlobalPosition - (GlobalPosition - 0.2f * GlobalBasis.X)).Length() > 0.9f) {
-      Vector3 ass = (legR.GlobalPosition - (GlobalPosition - 0.2f * GlobalBasis.X)).Normalized() * legLen;
-      legRTarget = GlobalPosition - 0.2f * GlobalBasis.X + ass;
+      Vector3 hipToFoot = (legR.GlobalPosition - (GlobalPosition - 0.2f * GlobalBasis.X)).Normalized() * legLen;
+      legRTarget = GlobalPosition - 0.2f * GlobalBasis.X + hipToFoot;
     }
   }
 
@@ -241,23 +241,23 @@ public partial class legIkController : Node3D {
   }
 
   public Vector3 getTarget (PhysicsRayQueryParameters3D legParameters, float offsetX, float offsetZ) {
-    Vector3 xiy = GlobalPosition - lastPosition;
+    Vector3 displacement = GlobalPosition - lastPosition;
     if (player.state == PlayerMovement.States.Crouched) {
       // Crouched movement is slower per frame, so the displacement is tripled to keep the foot
       // reach comparable.
-      xiy = xiy * 3;
+      displacement = displacement * 3;
     }
     legParameters.From = GlobalPosition + offsetX * GlobalBasis.X + offsetZ * GlobalBasis.Z;
     // The ray drops 1 unit and reaches ahead by horizontal displacement × 5 × step distance. When
     // nothing is hit, the ray end itself becomes the target.
-    legParameters.To = legParameters.From  + new Vector3(0, -1, 0) + xiy * new Vector3(1, 0, 1) * 5 * curStepDistance;
+    legParameters.To = legParameters.From  + new Vector3(0, -1, 0) + displacement * new Vector3(1, 0, 1) * 5 * curStepDistance;
     legParameters.CollideWithBodies = true;
     // Excludes the player's own body so the ray lands on the ground beneath it.
     legParameters.Exclude = new() { player.GetRid()};
     PhysicsDirectSpaceState3D spaceState = GetWorld3D().DirectSpaceState;
-    Godot.Collections.Dictionary xin = spaceState.IntersectRay(legParameters);
-    if (xin.Count != 0) {
-      return (Vector3)xin["position"];
+    Godot.Collections.Dictionary hit = spaceState.IntersectRay(legParameters);
+    if (hit.Count != 0) {
+      return (Vector3)hit["position"];
     }
     else {
       return legParameters.To;
