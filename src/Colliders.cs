@@ -13,20 +13,20 @@ public partial class Colliders : Area3D
 	}
 	public void GetDmg(float dmg, int dmgType)
 	{
-		// Type 1 doubles and type 2 halves the damage before the armour is considered.
-		if (dmgType == 1)
+		// Power doubles and destructive halves the damage before the armour is considered.
+		if (dmgType == (int)WeaponComponent.PowerTypes.power)
 			dmg *= 2;
-		else if (dmgType == 2)
+		else if (dmgType == (int)WeaponComponent.PowerTypes.destructive)
 			dmg /= 2;
-		// Armour lets type 0 through and blocks type 1. Only halved type 2 wears the armour down.
+		// Armour lets piercing through and blocks power. Only halved destructive wears the armour down.
 		if (armored)
 		{
-			if (dmgType == 0)
+			if (dmgType == (int)WeaponComponent.PowerTypes.piercing)
 			{
 				TransferDmg(dmg);
 				GD.Print("Armor pierced");
 			}
-			else if (dmgType == 2)
+			else if (dmgType == (int)WeaponComponent.PowerTypes.destructive)
 			{
 				selfHealth -= dmg;
 				GD.Print("ArmorHealth: " + selfHealth);

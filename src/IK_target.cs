@@ -22,7 +22,7 @@ public partial class IK_target : Marker3D
 		// curPosition follows where the body would be from its velocity, while the marker itself
 		// stays behind.
 		curPosition += parent.Velocity * (float)delta;
-		if(((GlobalPosition - curPosition).Length() > 0.5f) || (GlobalPosition - curPosition).Length() < -0.5f)
+		if(((GlobalPosition - curPosition).Length() > maxDistance) || (GlobalPosition - curPosition).Length() < -maxDistance)
 		{
 			// if distance is too big start moving to new position
 			moving = true;

@@ -67,7 +67,7 @@ public partial class PAenemieTest : CharacterBody3D
             
             jumpPosition = GetJumpPosition((Target.GlobalPosition - GlobalPosition).Normalized());
             // Horizontal part spreads the gap over 3 seconds; vertical is 5*3/2 = 7.5 upward.
-            Velocity = ((jumpPosition - GlobalPosition)/(3)) + Vector3.Up * 5 * jumpDuration/2;
+            Velocity = ((jumpPosition - GlobalPosition)/jumpDuration) + Vector3.Up * 5 * jumpDuration/2;
             
             canJump = false;
 
