@@ -18,7 +18,8 @@ public partial class Colliders : Area3D
 			dmg *= 2;
 		else if (dmgType == (int)WeaponComponent.PowerTypes.destructive)
 			dmg /= 2;
-		// Armour lets piercing through and blocks power. Only halved destructive wears the armour down.
+		// Armour lets piercing through and blocks power. Only halved destructive wears the armour
+		// down.
 		if (armored)
 		{
 			if (dmgType == (int)WeaponComponent.PowerTypes.piercing)
