@@ -13,7 +13,6 @@ public partial class AnimationController : Node3D
 
 	public override void _Ready()
 	{
-		legController = GetChild<legIkController>(1);
 		playerSkeleton = GetChild(0).GetChild(0).GetChild<Skeleton3D>(0);
 		legController = GetChild<legIkController>(1);
 		player = GetParent<PlayerEnvirement>();

@@ -13,6 +13,6 @@ public partial class FPScounter : LabelPositioner
 	public override void _PhysicsProcess(double delta)
 	{
 		int fps = (int)Engine.GetFramesPerSecond();
-		Text = "" + fps + "";
+		Text = fps.ToString();
 	}
 }

@@ -48,7 +48,7 @@ public partial class MapTile : StaticBody3D
                 // The +950 offset shifts world positions into image coordinates, matching the
                 // generator's tile grid of -950 to 950. Example: a tile at X=-950 samples from
                 // column 0.
-                var imagePoint = noiseTexture.GetPixel(((int)((i2 * collisionScale + Position.X + 950))), ((int)(i * collisionScale + Position.Z + 950)));
+                var imagePoint = noiseTexture.GetPixel((int)(i2 * collisionScale + Position.X + 950), (int)(i * collisionScale + Position.Z + 950));
                 imagePoint.ToHsv(out tempHsv.X, out tempHsv.Y, out tempHsv.Z);
                 // Very dark samples become a low floor of 3.5 plus their value. Other samples
                 // scale by brightness, so value 0.5 with scale 25 gives height 12.5.
@@ -99,8 +99,7 @@ public partial class MapTile : StaticBody3D
     }
     public float distanceToPlayer()
     {
-       var distance = (player.GlobalPosition - GlobalPosition).Length();
-        return distance;
+        return (player.GlobalPosition - GlobalPosition).Length();
     }
     public void ScreenEntered()
     {

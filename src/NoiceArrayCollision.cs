@@ -31,11 +31,11 @@ public partial class NoiceArrayCollision : Node3D
 		List<float> mapData = new List<float>();
 		for (int w = 0; w < subdivistions; w++) {
 			for (int h = 0; h < subdivistions; h++) {
-				Vector3 colur = new Vector3();
+				Vector3 hsv = new Vector3();
 				// Both axes scale by image height, so a non-square image samples only its first
 				// height columns. HSV value times scale gives heights 0 to 25.
-				noiseTexture.GetPixel((int)((float)noiseTexture.GetHeight()/subdivistions*h),(int)((float)noiseTexture.GetHeight()/subdivistions*w)).ToHsv(out colur.X,out colur.Y, out colur.Z);
-				mapData.Add(colur.Z*scale);
+				noiseTexture.GetPixel((int)((float)noiseTexture.GetHeight()/subdivistions*h),(int)((float)noiseTexture.GetHeight()/subdivistions*w)).ToHsv(out hsv.X,out hsv.Y, out hsv.Z);
+				mapData.Add(hsv.Z*scale);
 			}
 		}
 
@@ -44,8 +44,7 @@ public partial class NoiceArrayCollision : Node3D
 		// MapData must hold exactly MapWidth times MapDepth floats: 2001 squared is 4,004,001.
 		shapeStorage.MapWidth = subdivistions;
 		shapeStorage.MapDepth = subdivistions;
-		float[] floatArray = mapData.ToArray(); 
-		shapeStorage.MapData = floatArray;
+		shapeStorage.MapData = mapData.ToArray();
 		collisionShape.Shape = shapeStorage;
 
 		AddChild(collisionShape);

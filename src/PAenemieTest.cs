@@ -41,8 +41,6 @@ public partial class PAenemieTest : CharacterBody3D
         Jump();
 
         Vector3 vel = Velocity;
-        Vector3 pathing = Target.GlobalPosition;
-        pathing.Y = GlobalPosition.Y;
 
         // actual gravity
         vel.Y = Grav(vel.Y, (float)delta);

@@ -15,8 +15,6 @@ public partial class clothFollower : Node3D
 	public override void _PhysicsProcess(double delta)
 	{
 		GlobalPosition = GlobalPosition.Lerp(marker.GlobalPosition, 25 * (float)delta);
-		var currentPosition = GlobalPosition;
-		var velocity = currentPosition - lastPosition;
-		lastPosition = currentPosition;
+		lastPosition = GlobalPosition;
 	}
 }

@@ -9,9 +9,9 @@ public partial class targetHolder : Node3D
 	{
 		List<Marker3D> temp = new List<Marker3D>();
 		// Every child must be a Marker3D or the cast throws.
-		foreach (Marker3D enemy in GetChildren())
+		foreach (Marker3D marker in GetChildren())
 		{
-			temp.Add(enemy);
+			temp.Add(marker);
 		}
 		targets = temp.ToArray();
 		List<Godot.Vector3> newTargets = new List<Godot.Vector3>();
